@@ -19,7 +19,6 @@ using ObvoFen.Views.Overlays;
 using System.Runtime.InteropServices;
 using System.Windows.Controls;
 using System.Windows.Input;
-using IXVEVO.SupportFramework.Common.Utilities.ExceptionFramework;
 
 namespace ObvoFen.Models
 {
@@ -778,6 +777,14 @@ namespace ObvoFen.Models
             {
                 ContactHPSupport();
             }
+        }
+
+        /// <summary>
+        /// Opens the LorsaRel page through the host's launcher.
+        /// </summary>
+        internal static void LaunchLorsaRel()
+        {
+            LoadWebPages("LorsaRel");
         }
 
         public static bool IsVirtulAgentSupported()

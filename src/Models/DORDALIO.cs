@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using IXVEVO.SupportFramework.Common;
+using Utilities = IXVEVO.SupportFramework.Common.Utilities;
 using Microsoft.Win32;
 
 namespace ObvoFen.Models

@@ -12,7 +12,7 @@ namespace ObvoFen.Models
         // To store track count.
         private ConcurrentDictionary<int, _Property> p_Property;
 
-        private const int propertyKeysCount = 47;
+        private static readonly int propertyKeysCount = Enum.GetNames(typeof(DataReportPropertyTrackIndex)).Length;
 
         private DateTime sessionStartTime = DateTime.Now;
 

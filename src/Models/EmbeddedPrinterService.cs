@@ -4,7 +4,7 @@ using System.IO;
 using System.Net;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using IXVEVO.SupportFramework.Common;
+using Utilities = IXVEVO.SupportFramework.Common.Utilities;
 
 namespace ObvoFen.Models
 {

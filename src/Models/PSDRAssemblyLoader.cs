@@ -5,13 +5,11 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
-using IXVEVO.SupportFramework.Common.TS;
 using IXVEVO.SupportFramework.Common.Utilities;
 using ObvoFen;
-using ObvoFen.TestHelper.Testing;
+using static ObvoFen.TestHelper.Testing;
 using IXVEVO.SupportFramework.UI.ViewModel;
 using System.Windows.Interop;
-using PrintScanDoctor.CustomDataTypes;
 using Microsoft.Win32;
 using System.Management;
 

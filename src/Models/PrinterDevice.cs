@@ -1,8 +1,6 @@
 using Hp.WsdDiscovery.Interfaces;
 using IXVEVO.FunctionDiscovery;
-using IXVEVO.SupportFramework.Common.StaticHelpers;
 using IXVEVO.SupportFramework.Common.Utilities;
-using IXVEVO.SupportFramework.Core.DataLayers;
 using Microsoft.Win32;
 using System;
 using System.Collections.Concurrent;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.IO;
 using IXVEVO.SupportFramework.Common.Utilities;
-using ObvoFen.TestHelper.Testing;
+using static ObvoFen.TestHelper.Testing;
 
 namespace ObvoFen.Models
 {

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Collections;
 using System.Collections.Generic;
 using IXVEVO.SupportFramework.Common.Utilities;
-using ObvoFen.TestHelper.Testing;
+using static ObvoFen.TestHelper.Testing;
 
 namespace ObvoFen.Models
 {

@@ -1,5 +1,5 @@
 using IXVEVO.SupportFramework.Common.Utilities;
-using ObvoFen.TestHelper.Testing;
+using static ObvoFen.TestHelper.Testing;
 using System;
 using System.Runtime.InteropServices;
 using System.Text;

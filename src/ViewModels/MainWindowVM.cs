@@ -84,6 +84,9 @@ namespace ObvoFen.ViewModels
                 // after the commands and handlers exist.
                 CommonUtils.MainVMInstance = this;
 
+                // RegisterLastRun writes under this key when the program exits.
+                CreateRegistryEntry();
+
                 // A fresh reporting agent per session; Recheck replaces it again after sending its
                 // data.
                 CommonUtils.ReportingAgent = new DataReporting();

@@ -1,5 +1,4 @@
 using IXVEVO.SupportFramework.Common.Utilities;
-using IXVEVO.SupportFramework.DataReporting;
 using IXVEVO.SupportFramework.UI.Navigation;
 using IXVEVO.SupportFramework.UI.ViewModel;
 using System;

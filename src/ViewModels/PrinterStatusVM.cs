@@ -1,7 +1,6 @@
 using ObvoFen.Models;
 using ObvoFen.Views.UserControls;
 using IXVEVO.SupportFramework.Common.Utilities;
-using IXVEVO.SupportFramework.DataReporting;
 using IXVEVO.SupportFramework.UI.ViewModel;
 using System;
 using System.Diagnostics;
@@ -238,6 +237,8 @@ namespace ObvoFen.ViewModels
                 Process.Start("ms-settings:windowsupdate");
                 Thread.Sleep(1500);
                 Process.Start("ms-settings:windowsupdate-action");
+                // Watches for the updates to finish, so the status turns to Updated; Recheck cancels it.
+                StartBackgroundWindowsUpdateStatusCheck();
             }
             catch (Exception ex)
             {

@@ -10,7 +10,6 @@ using System.Windows.Threading;
 using HP.OCF.Common.AdsService;
 using HP.OCF.Common.Factory;
 using IXVEVO.SupportFramework.Common.Utilities;
-using IXVEVO.SupportFramework.UI.BaseServices;
 using ObvoFen.Models;
 using DataReportPropertyTrackIndex = ObvoFen.Models.DataReportPropertyTrackIndex;
 using Image = System.Windows.Controls.Image;
@@ -313,6 +312,34 @@ namespace ObvoFen.Views.Overlays
                     key.Close();
             }
             return url;
+        }
+        /// <summary>
+        /// Makes the overlay follow its target: its visibility, the target's size and the owner's position
+        /// and size, and handles the banner's new-window requests. Detaches first, so that a second banner
+        /// load does not attach the handlers twice.
+        /// </summary>
+        private void SetHandlers()
+        {
+            RemoveHandlers();
+            _frameworkElement.IsVisibleChanged += _frameworkElement_IsVisibleChanged;
+            _frameworkElement.SizeChanged += PositionAndResize;
+            Owner.LocationChanged += PositionAndResize;
+            Owner.SizeChanged += PositionAndResize;
+            if (_webBrowser.ActiveXInstance is SHDocVw.WebBrowser browser)
+            {
+                browser.NewWindow3 += WindowsFormsHostOverlay_NewWindow3;
+            }
+        }
+        private void RemoveHandlers()
+        {
+            _frameworkElement.IsVisibleChanged -= _frameworkElement_IsVisibleChanged;
+            _frameworkElement.SizeChanged -= PositionAndResize;
+            Owner.LocationChanged -= PositionAndResize;
+            Owner.SizeChanged -= PositionAndResize;
+            if (_webBrowser.ActiveXInstance is SHDocVw.WebBrowser browser)
+            {
+                browser.NewWindow3 -= WindowsFormsHostOverlay_NewWindow3;
+            }
         }
         protected override void OnClosed(EventArgs e)
         {
