@@ -59,7 +59,7 @@ namespace ObvoFen.Models
 
         public static PrinterDeviceHandler PrinterDeviceHandler = null;
 
-        public static WindowsFormsHostOverlay WindowsFormsHostOverlay = null;
+        public static WindowsFormsHostOverlay WindowsFormsHostOverlay;
 
         private static string _currentLocale = null;
 
