@@ -1,7 +1,8 @@
 // Stand-in for the printer diagnosis engine (PrintScanDoctor.dll). It runs the one test the program asks
 // for, "printer offline", on the Windows print queue through WMI (Win32_Printer): the queue is offline when
 // it is set to work offline or reports the offline state. A fix request sets the queue back online and
-// reports that one action. Installing adds a Standard TCP/IP port and a print queue for the address.
+// reports that one action; a fix request for a queue that is not found reports one failed action.
+// Installing installs the inbox driver, then adds a Standard TCP/IP port and a print queue for the address.
 using System;
 using System.Collections.Generic;
 using System.Management;
@@ -88,15 +89,17 @@ namespace Hp.PrintScanDoctor
     {
         private const string InboxDriver = "Microsoft PCL6 Class Driver";
 
-        /// <summary>A queue that cannot be found is reported offline.</summary>
+        /// <summary>A queue that cannot be found is reported offline, and a fix for it fails.</summary>
         public PsdrTestResponse RunSingleTest(PsdrTestRequest request)
         {
             var response = new PsdrTestResponse();
+            bool found = false;
             string query = "SELECT * FROM Win32_Printer WHERE Name = '" + request.PrintQueueName.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
             using (var searcher = new ManagementObjectSearcher(query))
             {
                 foreach (ManagementObject printer in searcher.Get())
                 {
+                    found = true;
                     bool isOffline = IsOffline(printer);
                     if (isOffline && request.Type == RequestType.None)
                     {
@@ -117,6 +120,10 @@ namespace Hp.PrintScanDoctor
                     response.DiagnoseInfo.Result = isOffline ? DiagnoseResult.OfflinePrinter : DiagnoseResult.OnlinePrinter;
                 }
             }
+            if (!found && request.Type == RequestType.None)
+            {
+                response.FixInfo.AttemptedFixActionList.Add(new FixAction { Name = "SetPrinterOnline", Status = FixActionStatus.Fail });
+            }
             return response;
         }
 
@@ -127,6 +134,18 @@ namespace Hp.PrintScanDoctor
             try
             {
                 var scope = new ManagementScope(@"\\.\root\cimv2", new ConnectionOptions { EnablePrivileges = true });
+                // A queue needs its driver installed, not only in the driver store. The result code is not
+                // checked: an installed driver is no error, and a missing one fails the queue below.
+                using (var driverClass = new ManagementClass(scope, new ManagementPath("Win32_PrinterDriver"), null))
+                using (ManagementObject driver = driverClass.CreateInstance())
+                {
+                    driver["Name"] = InboxDriver;
+                    driver["SupportedPlatform"] = Environment.Is64BitProcess ? "Windows x64" : "Windows NT x86";
+                    driver["Version"] = 3;
+                    ManagementBaseObject parameters = driverClass.GetMethodParameters("AddPrinterDriver");
+                    parameters["DriverInfo"] = driver;
+                    driverClass.InvokeMethod("AddPrinterDriver", parameters, null);
+                }
                 using (var portClass = new ManagementClass(scope, new ManagementPath("Win32_TCPIPPrinterPort"), null))
                 using (ManagementObject port = portClass.CreateInstance())
                 {
