@@ -115,12 +115,13 @@ namespace ObvoFen.ViewModels
                         {
                             // In the designer the printer offline page is shown as a preview. At
                             // runtime navigation starts here only when the welcome overlay is
-                            // collapsed; otherwise HandleSave starts it.
+                            // collapsed and the start is not silent; otherwise HandleSave or
+                            // RunSilentMode starts it.
                             if (DesignerProperties.GetIsInDesignMode(new DependencyObject()))
                             {
                                 Navigator.NavigateToUserControl(CommonUtils.GetPrinterOfflineInfoPage());
                             }
-                            else if (_overlayvisible == Visibility.Collapsed)
+                            else if (_overlayvisible == Visibility.Collapsed && !CommandLineParser.IsSilentMode)
                             {
                                 Navigator.NavigateToUserControl(CommonUtils.GetMatchSerialNumberPage());
                             }

@@ -633,6 +633,8 @@ namespace ObvoFen.ViewModels
                                     {
                                         CommonUtils.PrinterOfflineCheckObj.WindowsUpdateStatus = windowsUpdateStatus;
                                         OnPropertyChanged(nameof(WindowsUpdateStatus));
+                                        OnPropertyChanged(nameof(WindowsUpdateStatusColor));
+                                        OnPropertyChanged(nameof(EnableWindowsUpdateStatusButton));
                                     });
                                 }
                                 else
