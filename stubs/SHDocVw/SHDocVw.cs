@@ -2,7 +2,6 @@
 // SHDocVw): the browser's NewWindow3 event, declared as a COM interop interface (IWebBrowser2, exdisp.h)
 // whose event is sourced from the DWebBrowserEvents2 connection point. The runtime hands the event's add
 // and remove to the event provider below, which connects the handler to that dispatch interface.
-using System;
 using System.Runtime.InteropServices;
 
 namespace SHDocVw
