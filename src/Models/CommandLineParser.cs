@@ -111,7 +111,7 @@ namespace ObvoFen.Models
                 }
 
                 commandLineArgs = commandLineArgs.Trim();
-                if (commandLineArgs.Substring(commandLineArgs.Length - 1) == "/")
+                if (commandLineArgs.EndsWith("/"))
                 {
                     commandLineArgs = commandLineArgs.Substring(0, commandLineArgs.Length - 1);
                 }

@@ -222,10 +222,14 @@ namespace ObvoFen.Models
                 // The launcher is started by bare file name, so the working directory is switched
                 // to the parent path while the process starts and then switched back.
                 Directory.SetCurrentDirectory(DORDALIOCommon.ParentPath);
-                Process.Start(loadWebPagesStart);
-                // Not inside a finally block, so if Process.Start throws, the working directory
-                // stays at the parent path.
-                Directory.SetCurrentDirectory(currentWorkingDirectory);
+                try
+                {
+                    Process.Start(loadWebPagesStart);
+                }
+                finally
+                {
+                    Directory.SetCurrentDirectory(currentWorkingDirectory);
+                }
             }
             catch (Exception ex)
             {
@@ -657,13 +661,14 @@ namespace ObvoFen.Models
                 string regKey = @"SOFTWARE\" + hpPath + "\\HPActiveSupport\\Resources\\ObvoFen";
                 // Opened writable under HKLM. If the key is missing or access is denied, the
                 // exception is logged and nothing is written.
-                RegistryKey regSubKey = Registry.LocalMachine.OpenSubKey(regKey, true);
-
-                // Sortable UTC time with a Z suffix, for example 2024-03-05T14:07:09Z. The "s"
-                // format adds no offset or fraction.
-                var lastRunTimestamp = $"{DateTime.UtcNow.ToString("s")}Z";
-                regSubKey.SetValue("LastRun", lastRunTimestamp);
-                regSubKey.SetValue("OverallResult", 0);
+                using (RegistryKey regSubKey = Registry.LocalMachine.OpenSubKey(regKey, true))
+                {
+                    // Sortable UTC time with a Z suffix, for example 2024-03-05T14:07:09Z. The "s"
+                    // format adds no offset or fraction.
+                    var lastRunTimestamp = $"{DateTime.UtcNow.ToString("s")}Z";
+                    regSubKey.SetValue("LastRun", lastRunTimestamp);
+                    regSubKey.SetValue("OverallResult", 0);
+                }
             }
             catch (Exception ex)
             {

@@ -129,9 +129,11 @@ namespace ObvoFen.Models
             try
             {
                 // Requires write access to HKLM; the key is created if absent.
-                RegistryKey soft = Registry.LocalMachine.CreateSubKey(_keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
-                // Stored as the text "False" because a bool is written as a string value.
-                soft.SetValue("StateDataSupport", false);
+                using (RegistryKey soft = Registry.LocalMachine.CreateSubKey(_keyName, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                {
+                    // Stored as the text "False" because a bool is written as a string value.
+                    soft.SetValue("StateDataSupport", false);
+                }
             }
             catch (Exception ex)
             {
@@ -148,9 +150,11 @@ namespace ObvoFen.Models
             {
                 // The second DeleteValue throws when StateDataSupportVersion is absent; the catch
                 // only logs, so the first delete still stands.
-                RegistryKey softKey = Registry.LocalMachine.OpenSubKey(_keyName, true);
-                softKey.DeleteValue("StateDataSupport");
-                softKey.DeleteValue("StateDataSupportVersion");
+                using (RegistryKey softKey = Registry.LocalMachine.OpenSubKey(_keyName, true))
+                {
+                    softKey.DeleteValue("StateDataSupport");
+                    softKey.DeleteValue("StateDataSupportVersion");
+                }
             }
             catch (Exception ex)
             {

@@ -32,7 +32,7 @@ namespace ObvoFen.Models
                 // NoSerialNumberProvided.
                 if (!String.IsNullOrEmpty(serialNumber.Trim()))
                 {
-                    using (RegistryKey printerKey = Registry.LocalMachine.OpenSubKey(devicesKeyPath + serialNumber))
+                    using (RegistryKey printerKey = Registry.LocalMachine.OpenSubKey(devicesKeyPath + serialNumber.Trim()))
                     {
                         if (printerKey != null)
                         {
@@ -116,14 +116,15 @@ namespace ObvoFen.Models
 
         /// <summary>
         /// Writes the device properties through the framework service and adds the device to the
-        /// profile. When this does not finish, the serial number's subkey is deleted in finally,
-        /// even if it existed before this call.
+        /// profile. When this does not finish, the serial number's subkey is deleted in finally if
+        /// this call created it.
         /// </summary>
         private static bool AddDevice(string defaultNickname, PrinterDevice printerDevice)
         {
             bool result = false;
             RegistryKey devicesKey = null;
             RegistryKey printerKey = null;
+            bool printerKeyCreated = false;
             string serialNumber = printerDevice.SerialNumber.Trim();
             object serviceInstance = null;
             try
@@ -137,6 +138,7 @@ namespace ObvoFen.Models
                         if (printerKey == null)
                         {
                             printerKey = devicesKey.CreateSubKey(serialNumber, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                            printerKeyCreated = true;
                         }
 
                         if (printerKey != null)
@@ -156,10 +158,7 @@ namespace ObvoFen.Models
                             parameters = new object[] { serialNumber, "ProductNumber", printerDevice.ProductNumber, RegistryValueKind.String };
                             CommonUtils.InvokeHPFrameworkServiceInterface<bool>("AddOrModifyDeviceProperty", parameters, serviceInstance);
 
-                            // This call uses the untrimmed SerialNumber while the others use the
-                            // trimmed one, so they match only when the serial has no surrounding
-                            // spaces.
-                            parameters = new object[] { printerDevice.SerialNumber, "FullSerialNumber", printerDevice.FullSerialNumber, RegistryValueKind.String };
+                            parameters = new object[] { serialNumber, "FullSerialNumber", printerDevice.FullSerialNumber, RegistryValueKind.String };
                             CommonUtils.InvokeHPFrameworkServiceInterface<bool>("AddOrModifyDeviceProperty", parameters, serviceInstance);
 
                             parameters = new object[] { serialNumber, "DetectMethod", "PSDr", RegistryValueKind.String };
@@ -193,11 +192,10 @@ namespace ObvoFen.Models
             finally
             {
                 printerKey?.Close();
-                // The printer key is closed before the delete. DeleteSubKey throws when the key
-                // has child keys, and that exception is not caught here.
-                if (!result && devicesKey != null)
+                // The printer key is closed before the delete, which takes its child keys too.
+                if (!result && printerKeyCreated)
                 {
-                    devicesKey.DeleteSubKey(serialNumber);
+                    devicesKey.DeleteSubKeyTree(serialNumber, false);
                 }
                 devicesKey?.Close();
             }

@@ -56,7 +56,7 @@ namespace ObvoFen.Models
             {
                 _Property _Property = new _Property();
                 _Property.Value = (uiIndex).ToString();
-                _Property.Index = Math.Max(Interlocked.Increment(ref bPropertyCount), bPropertyCount - 1);
+                _Property.Index = Interlocked.Increment(ref bPropertyCount);
                 _Property.Type = "b";
                 sessionReportingData.addProperty(_Property);
             }
@@ -99,9 +99,12 @@ namespace ObvoFen.Models
                 if (Track_B_Property)
                     Add_B_Property(index);
 
-                var data = p_Property[index];
-                data.Value = string.IsNullOrEmpty(PropertyValue) ? ((int.Parse(data.Value) + 1).ToString()) : PropertyValue;
-                p_Property[index] = data;
+                lock (p_Property)
+                {
+                    var data = p_Property[index];
+                    data.Value = string.IsNullOrEmpty(PropertyValue) ? ((int.Parse(data.Value) + 1).ToString()) : PropertyValue;
+                    p_Property[index] = data;
+                }
             }
             catch (Exception e)
             {

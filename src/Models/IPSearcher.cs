@@ -395,7 +395,10 @@ namespace ObvoFen.Models
             {
                 // A missing key or value gives null. The result is trimmed, so whitespace-only
                 // data reads as empty.
-                ipAddress = Registry.LocalMachine.OpenSubKey(regKeyName)?.GetValue(regKeyProperty, null)?.ToString();
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(regKeyName))
+                {
+                    ipAddress = regKey?.GetValue(regKeyProperty, null)?.ToString();
+                }
             }
             catch (Exception Ex)
             {
@@ -482,7 +485,8 @@ namespace ObvoFen.Models
                         {
                             using (RegistryKey regSubKey = Registry.LocalMachine.OpenSubKey(DeviceContainersKey + subKeyName + @"\BaseContainers\" + subKeyName))
                             {
-                                var names = regSubKey.GetValueNames();
+                                // A container without its base-container key has no names to match.
+                                var names = regSubKey?.GetValueNames() ?? new string[0];
                                 foreach (var name in names)
                                 {
                                     if (name.Contains(printerPortName))

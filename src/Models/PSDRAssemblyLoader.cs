@@ -39,15 +39,24 @@ namespace ObvoFen.Models
                 var mPSDRAssembliesPath = GetmPSDRAssembliesPath();
                 foreach (var pcsdrAssemblyName in mPSDRAssemblyNames)
                 {
-                    var psdrAssembly = Assembly.LoadFrom(Path.Combine(mPSDRAssembliesPath, pcsdrAssemblyName));
-                    // The simple name is the full name up to its first comma; for example
-                    // "Logging, Version=…" gives "Logging", which matches AssemblyName.Name in the
-                    // resolver.
-                    var psdrAssemblyName = psdrAssembly.FullName.Substring(0, psdrAssembly.FullName.IndexOf(","));
-
-                    if (!psdrAssemblies.ContainsKey(psdrAssemblyName))
+                    // An assembly that is missing or fails to load is logged and skipped; the
+                    // others are still served.
+                    try
                     {
-                        psdrAssemblies.Add(psdrAssemblyName, psdrAssembly);
+                        var psdrAssembly = Assembly.LoadFrom(Path.Combine(mPSDRAssembliesPath, pcsdrAssemblyName));
+                        // The simple name is the full name up to its first comma; for example
+                        // "Logging, Version=…" gives "Logging", which matches AssemblyName.Name in the
+                        // resolver.
+                        var psdrAssemblyName = psdrAssembly.FullName.Substring(0, psdrAssembly.FullName.IndexOf(","));
+
+                        if (!psdrAssemblies.ContainsKey(psdrAssemblyName))
+                        {
+                            psdrAssemblies.Add(psdrAssemblyName, psdrAssembly);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        if (DebugLog.IsDebug) DebugLog.LogDebugMessage("Exception in PSDRAssemblyLoader.Load(" + pcsdrAssemblyName + "): " + ex.Message);
                     }
                 }
 

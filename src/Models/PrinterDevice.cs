@@ -463,6 +463,7 @@ namespace ObvoFen.Models
                     task.Start();
                 });
                 Task.WaitAll(tasks.ToArray());
+                allPrinterCollection.Dispose();
             }
             catch (Exception ex)
             {
@@ -516,8 +517,18 @@ namespace ObvoFen.Models
 
                         if (printerDeviceFromWSD.IsHPDevice && string.IsNullOrEmpty(printerDeviceFromWSD.ProductNumber))
                         {
-                            printerDeviceFromWSD = EmbeddedPrinterService.GetPrinterDeviceFromPrinterLEDMService(
+                            // Only the product data is taken from the printer; the queue, addresses
+                            // and manufacturer found above stay.
+                            var printerDeviceFromLEDM = EmbeddedPrinterService.GetPrinterDeviceFromPrinterLEDMService(
                             wsdDevice.Ipv4Address);
+                            if (printerDeviceFromLEDM != null)
+                            {
+                                printerDeviceFromWSD.Name = printerDeviceFromLEDM.Name;
+                                printerDeviceFromWSD.ProductNumber = printerDeviceFromLEDM.ProductNumber;
+                                printerDeviceFromWSD.ImageFile = printerDeviceFromLEDM.ImageFile;
+                                printerDeviceFromWSD.ImageUri = printerDeviceFromLEDM.ImageUri;
+                                printerDeviceFromWSD.ProductLineCode = printerDeviceFromLEDM.ProductLineCode;
+                            }
                         }
                 
 
@@ -537,6 +548,7 @@ namespace ObvoFen.Models
                                     }
                                 }
                             }
+                            printerCollectionFromWMI.Dispose();
                         }
 
                         if (printerDeviceFromWSD.IsHPDevice)
@@ -638,6 +650,7 @@ namespace ObvoFen.Models
                             }
                         }
                     }
+                    allPrinterCollection.Dispose();
                 }
             }
             catch (Exception ex)
@@ -868,6 +881,7 @@ namespace ObvoFen.Models
                                 printerSearched.IsInstalled = true;
                             }
                         }
+                        printerCollectionFromWIM.Dispose();
                         if (printerSearched.IsHPDevice)
                         {
                             if (!_PrinterDevices.ContainsKey(printerSearched.FullSerialNumber))

@@ -134,8 +134,8 @@ namespace ObvoFen.Models
         }
 
         /// <summary>
-        /// Throws when unsupported; the callback runs right after the launch call with null sender
-        /// and args, not after the agent has actually loaded.
+        /// Throws when unsupported or when the launch fails; the callback runs right after the launch
+        /// call with null sender and args, not after the agent has actually loaded.
         /// </summary>
         public void LaunchVirtualAgent(EventHandler onAfterVirtualAgentLoadedCallback)
         {
@@ -195,6 +195,7 @@ namespace ObvoFen.Models
                 {
                     DebugLog.LogDebugMessage($@"Exception in LaunchVirtualAgent(); => {ex.Message}");
                 }
+                throw;
             }
         }
 

@@ -42,6 +42,12 @@ namespace ObvoFen.Tests
             Assert.False(CommandLineParser.ParseCommandLine(new[] { "ObvoFen.exe", argument }));
         }
 
+        [Fact]
+        public void EmptyCommandLineIsRefused()
+        {
+            Assert.False(CommandLineParser.ParseCommandLine(new string[0]));
+        }
+
         /// <summary>
         /// The switches are read from the process's own command line, so the program's start is run in a
         /// process of its own: this test assembly's entry point (Program.cs).
