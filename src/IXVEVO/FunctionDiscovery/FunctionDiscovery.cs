@@ -92,6 +92,13 @@ namespace IXVEVO.FunctionDiscovery
                                 // for each function instance retrieved, until the printer is found
                                 for (int i = 0; (S_OK == hr) && (i < count) && (printerData == null); i++)
                                 {
+                                    // release the previous instance and its property store before the next
+                                    if (functionInstance != null)
+                                        Marshal.ReleaseComObject(functionInstance);
+                                    if (pPStore != null)
+                                        Marshal.ReleaseComObject(pPStore);
+                                    pPStore = null;
+
                                     hr = functionInstances.Item(i, out objFunctionInstance);
                                     functionInstance = objFunctionInstance as IFunctionInstance;
 

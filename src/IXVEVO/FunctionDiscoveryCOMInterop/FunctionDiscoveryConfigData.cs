@@ -4,7 +4,7 @@ namespace IXVEVO.FunctionDiscoveryCOMInterop
 {
     internal static class FunctionDiscoveryConfigData
     {
-        public const string FCTN_CATEGORY_PNP = @"Provider\\Microsoft.Base.PnP";
+        public const string FCTN_CATEGORY_PNP = "Provider\\Microsoft.Base.PnP";
         public const string PNPX_DEVICECATEGORY_PRINTER = "Printers";
 
         //http://msdn.microsoft.com/en-us/library/ms758530.aspx

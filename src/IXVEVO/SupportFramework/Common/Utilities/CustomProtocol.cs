@@ -37,6 +37,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities {
                     key = Registry.LocalMachine.CreateSubKey(regPath);
                 }
                 key.SetValue("WarnOnOpen", 0, RegistryValueKind.DWord);
+                key.Close();
             }
             catch (Exception e)
             {
@@ -67,12 +68,15 @@ namespace IXVEVO.SupportFramework.Common.Utilities {
                             elevationKeyFound = true;
                             break;
                         }
+                        key?.Close();
+                        key = null;
                     }
 
                     if (elevationKeyFound)
                     {
                         if (addKey)
                         {
+                            key.Close();
                             key = Registry.LocalMachine.OpenSubKey(regPath + @"\" + subKeyName, true);//32
                         }
                     }
@@ -120,7 +124,8 @@ namespace IXVEVO.SupportFramework.Common.Utilities {
                 urlRegistrationKey.SetValue("", "URL: " + UrlProtocol + " Protocol");
                 urlRegistrationKey.SetValue("URL Protocol", "");
 
-                urlRegistrationKey = urlRegistrationKey.CreateSubKey(@"shell\open\command");
+                urlRegistrationKey.Close();
+                urlRegistrationKey = Registry.ClassesRoot.CreateSubKey(UrlProtocol + @"\shell\open\command");
                 urlRegistrationKey.SetValue("", "\"" + exePath + "\" %1");
                 if (urlRegistrationKey != null) urlRegistrationKey.Close();
 
@@ -143,10 +148,10 @@ namespace IXVEVO.SupportFramework.Common.Utilities {
         {
             try
             {
-                Registry.ClassesRoot.DeleteSubKeyTree(UrlProtocol);
+                Registry.ClassesRoot.DeleteSubKeyTree(UrlProtocol, false);
 
-                Registry.LocalMachine.DeleteSubKeyTree(@"Software\Microsoft\Internet Explorer\ProtocolExecute\" + UrlProtocol);
-                if (Is64Bit()) Registry.LocalMachine.DeleteSubKeyTree(@"Software\Wow6432Node\Microsoft\Internet Explorer\ProtocolExecute\" + UrlProtocol);
+                Registry.LocalMachine.DeleteSubKeyTree(@"Software\Microsoft\Internet Explorer\ProtocolExecute\" + UrlProtocol, false);
+                if (Is64Bit()) Registry.LocalMachine.DeleteSubKeyTree(@"Software\Wow6432Node\Microsoft\Internet Explorer\ProtocolExecute\" + UrlProtocol, false);
 
                 AddOrRemoveSecurityWarningKey(@"Software\Microsoft\Internet Explorer\Low Rights\ElevationPolicy", exePath, false);
                 if (Is64Bit()) AddOrRemoveSecurityWarningKey(@"Software\Wow6432Node\Microsoft\Internet Explorer\Low Rights\ElevationPolicy", exePath, false);
@@ -185,13 +190,27 @@ namespace IXVEVO.SupportFramework.Common.Utilities {
 
                 if (handlerStartIndex > 0)
                 {
-                    int handlerEndIndex = json.IndexOf("}", handlerStartIndex);
+                    // the entry ends at the brace that closes its own object, past any nested ones
+                    int handlerEndIndex = -1;
+                    for (int i = json.IndexOf("{", handlerStartIndex), depth = 0; i >= 0 && i < json.Length; i++)
+                    {
+                        depth += json[i] == '{' ? 1 : json[i] == '}' ? -1 : 0;
+                        if (depth == 0)
+                        {
+                            handlerEndIndex = i;
+                            break;
+                        }
+                    }
 
                     if (handlerEndIndex > handlerStartIndex)
                     {
                         if (json[handlerStartIndex - 1] == ',')
                         {
                             handlerStartIndex--;
+                        }
+                        else if (handlerEndIndex + 1 < json.Length && json[handlerEndIndex + 1] == ',')
+                        {
+                            handlerEndIndex++;
                         }
 
                         string subString = json.Substring(handlerStartIndex, handlerEndIndex - handlerStartIndex + 1);
