@@ -161,13 +161,13 @@ namespace ObvoFen
                         mutexSecurity.AddAccessRule(rule);
                         try
                         {
-                            singleInstanceMutex = Mutex.OpenExisting(@"Global\" + Assembly.GetExecutingAssembly().GetName().Name, MutexRights.FullControl);
+                            singleInstanceMutex = Mutex.OpenExisting(@"Global\" + Assembly.GetExecutingAssembly().GetName().Name, MutexRights.Modify | MutexRights.Synchronize);
                         }
                         catch
                         {
-                            // Reached when opening fails for any reason. If the mutex does exist,
-                            // the constructor still returns it and reports false through the out
-                            // flag.
+                            // Reached when opening fails, normally because no instance has created
+                            // the mutex yet. Only the rights granted above are asked for when
+                            // opening, so another user's instance is found too.
                             singleInstanceMutex = new Mutex(true, @"Global\" + Assembly.GetExecutingAssembly().GetName().Name, out isInitiallyLocked, mutexSecurity);
                         }
 

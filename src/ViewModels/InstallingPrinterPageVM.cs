@@ -82,7 +82,7 @@ namespace ObvoFen.ViewModels
 
         /// <summary>
         /// Requires CurrentPrinterDevice to be set; if it is null, the exception here is swallowed
-        /// and the completed handler's read of it throws as well, so no navigation happens.
+        /// and the completed handler shows the install failed page.
         /// </summary>
         private void runInstallPrinter(object sender, DoWorkEventArgs e)
         {
@@ -124,7 +124,7 @@ namespace ObvoFen.ViewModels
                             CommonUtils.PrinterDeviceHandler.GetHPPrintersFromWindowsQueue();
                             // The argument is read before the assignment, so the lookup uses the
                             // old device's serial. A miss sets CurrentPrinterDevice to null, which
-                            // later makes the completed handler throw and stop without navigating.
+                            // the completed handler takes as a failed install.
                             CommonUtils.CurrentPrinterDevice = CommonUtils.PrinterDeviceHandler.GetPrinterDevice(CommonUtils.CurrentPrinterDevice.FullSerialNumber);                            
                         }
                     }
@@ -141,7 +141,8 @@ namespace ObvoFen.ViewModels
         }
 
         /// <summary>
-        /// Reads IsInstalled from whichever device object the worker left in place.
+        /// Reads IsInstalled from whichever device object the worker left in place; no device
+        /// counts as not installed.
         /// </summary>
         private void runInstallPrinter_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -155,7 +156,7 @@ namespace ObvoFen.ViewModels
 
                 Dispatcher.CurrentDispatcher.Invoke(() =>
                 {
-                    if (CommonUtils.CurrentPrinterDevice.IsInstalled)
+                    if (CommonUtils.CurrentPrinterDevice?.IsInstalled == true)
                     {
                         Navigator.NavigateToUserControl((UserControl)CommonUtils.GetDiagnosticRunningPage());    // Page 10 -- Diagnostic step
                     }

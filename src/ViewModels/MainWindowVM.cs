@@ -650,6 +650,8 @@ namespace ObvoFen.ViewModels
                                         sender1 => LaunchCustomerFeedback(), null, null, senderOut => HandleAppExit(senderOut),
                                         Translations.Instance.GetTranslationFromKey("GLB_FeedbackProvideFeedback"),  "", "",
                                         Translations.Instance.GetTranslationFromKey("GLB_FeedbackNoThanks"));
+                        // Each of the prompt's answers shuts down through its callback.
+                        return;
                     }
                 }
 
@@ -659,8 +661,6 @@ namespace ObvoFen.ViewModels
                 if(DebugLog.IsDebug)
                     DebugLog.LogDebugMessage("Exception in HandleAppExit(): " + ex.Message);
             }
-            // Runs even after the prompt is shown, so the prompt's callbacks must cope with
-            // shutdown already being underway.
             Application.Current.Shutdown();
 
         }

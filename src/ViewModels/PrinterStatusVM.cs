@@ -102,8 +102,7 @@ namespace ObvoFen.ViewModels
                 CommonUtils.ReportingAgent.AddTrackingCount((IsAutoFirmwareUpdateEnabled ? DataReportPropertyTrackIndex.TurnedOffAutomaticFirmwareUpdateCount : DataReportPropertyTrackIndex.TurnedOnAutomaticFirmwareUpdateCount), true);
 
                 var newAutoFirmwareUpdateStatus = !IsAutoFirmwareUpdateEnabled;
-                // A null check object throws here; the catch only logs it, so the wait cursor is
-                // left set.
+                // A null check object throws here; the catch logs it and resets the cursor.
                 var eAutoFirmwareStatusChangedResult = CommonUtils.PrinterOfflineCheckObj.EnableAutomaticFirmwareUpdate(newAutoFirmwareUpdateStatus);
                 SetCursor(Cursors.Arrow);
                 if (eAutoFirmwareStatusChangedResult == EAutoFirmwareStatusChangedResult.Success)
@@ -154,6 +153,7 @@ namespace ObvoFen.ViewModels
                     DebugLog.LogDebugMessage("Exception in HandleAutoFirmwareUpdateCommand(): " + ex.Message);
 
                 }
+                SetCursor(Cursors.Arrow);
             }
         }
 
@@ -218,6 +218,7 @@ namespace ObvoFen.ViewModels
                     DebugLog.LogDebugMessage("Exception in HandlePrinterDriverStatusCommand(): " + ex.Message);
 
                 }
+                SetCursor(Cursors.Arrow);
             }
         }
 

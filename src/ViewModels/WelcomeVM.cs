@@ -40,12 +40,14 @@ namespace ObvoFen.ViewModels
                 {
                     // A missing key means the value was never saved, so the welcome screen is
                     // shown.
-                    RegistryKey key = Registry.CurrentUser.OpenSubKey(_keyName);
-                    if (key == null)
-                        return false;
-                    // The stored value is "show welcome", the inverse of this property; a key
-                    // without the value reads as "True", so the welcome screen stays visible.
-                    return !Convert.ToBoolean(key.GetValue("welcome", "True"));
+                    using (RegistryKey key = Registry.CurrentUser.OpenSubKey(_keyName))
+                    {
+                        if (key == null)
+                            return false;
+                        // The stored value is "show welcome", the inverse of this property; a key
+                        // without the value reads as "True", so the welcome screen stays visible.
+                        return !Convert.ToBoolean(key.GetValue("welcome", "True"));
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -68,6 +70,7 @@ namespace ObvoFen.ViewModels
                     // Stored inverted, matching the getter: hiding the welcome screen writes
                     // False.
                     key.SetValue("welcome", !value);
+                    key.Close();
                 }
                 catch (Exception ex)
                 {

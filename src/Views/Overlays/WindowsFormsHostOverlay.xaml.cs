@@ -161,7 +161,7 @@ namespace ObvoFen.Views.Overlays
             // Forces a white background when Windows high-contrast mode is active.
             str += "<style> @media screen and (-ms-high-contrast:active) { body { background-color:white; }} </style>\n";
             str += "</head>\n";
-            str += "<body width: 100%; margin-left: 0; margin-top: 0; overflow: hidden;>\n";
+            str += "<body style=" + '"' + "width: 100%; margin-left: 0; margin-top: 0; overflow: hidden;" + '"' + ">\n";
             str += "<div id='ads1' style=" + '"' + "float:left;width:" + width + " !important; display:none;Zoom:100%" + '"' + ">\n";
             str += "<script type='text/javascript'>\n";
             str += "var data1 = { };\n";
@@ -361,7 +361,7 @@ namespace ObvoFen.Views.Overlays
                 var pos = GetRelativePosition();
                 Left = pos.X;
                 Top = pos.Y;
-                if (Owner.Width <= Width + 20 || Owner.Height < 550)
+                if (Owner.Width < Width + 20 || Owner.Height < 550)
                 {
                     mainWindowVM.WebBrowserOverlayVisibility = Visibility.Collapsed;
                 }
