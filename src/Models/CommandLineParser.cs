@@ -121,17 +121,17 @@ namespace ObvoFen.Models
                     DebugLog.LogDebugMessage("InputParameters = " + commandLineArgs.Trim());
                 }
 
-                var args0 = commandLineArgs.ToLower();
+                var lowerCaseCommandLineArgs = commandLineArgs.ToLower();
 
                 // A bare protocol URL means a normal launch at launch point 0.
-                if (args0.Equals(launcherprotocol))
+                if (lowerCaseCommandLineArgs.Equals(launcherprotocol))
                 {
                     LaunchPoint = "0"; //Normal running
                     return true;
                 }
-                else if (args0.StartsWith(launcherprotocol))
+                else if (lowerCaseCommandLineArgs.StartsWith(launcherprotocol))
                 {
-                    var argsLen = args0.Length;
+                    var argsLen = lowerCaseCommandLineArgs.Length;
                     var checkLen = launcherprotocol.Length;
                     if (argsLen > checkLen)
                     {
@@ -157,15 +157,14 @@ namespace ObvoFen.Models
                     }
                     else
                     {
-                        string[] args1 = inputArgs.Split(delimitersAmpersand);
-                        foreach (var val in args1)
+                        string[] parameters = inputArgs.Split(delimitersAmpersand);
+                        foreach (var parameter in parameters)
                         {
                             // Splits on the first "=" only, so values may contain "="; a name with
                             // no "=" gets an empty value.
-                            var args2 = val.Split(delimitersEqualsSign, 2);
-                            var nArgLen = args2.Length;
-                            parameterName = args2[0];
-                            parameterValue = nArgLen == 1 ? "" : args2[1];
+                            var nameAndValue = parameter.Split(delimitersEqualsSign, 2);
+                            parameterName = nameAndValue[0];
+                            parameterValue = nameAndValue.Length == 1 ? "" : nameAndValue[1];
                             switch (parameterName.ToLower())
                             {
                                 case "launchpoint":
@@ -243,8 +242,8 @@ namespace ObvoFen.Models
                         // Reads the process command line again instead of args, so the switches
                         // are matched case-insensitively over every argument.
                         var listArgs = new System.Collections.Generic.List<string>(Environment.GetCommandLineArgs());
-                        Register = listArgs.Exists(obj => { return (obj.ToLower() == "/register" ? true : false); });
-                        Unregister = listArgs.Exists(obj => { return (obj.ToLower() == "/unregister" ? true : false); });
+                        Register = listArgs.Exists(arg => arg.ToLower() == "/register");
+                        Unregister = listArgs.Exists(arg => arg.ToLower() == "/unregister");
                         // Register and Unregister are mutually exclusive; giving both fails
                         // parsing.
                         if (Register && Unregister)

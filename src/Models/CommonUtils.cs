@@ -334,7 +334,7 @@ namespace ObvoFen.Models
 
                 if (frameworkElement != null && frameworkElement.GetType() == typeof(ScrollViewerLight))
                 {
-                    ScrollViewer scrollViewerParent = (ScrollViewer)(ScrollViewerLight)frameworkElement;
+                    ScrollViewer scrollViewerParent = (ScrollViewerLight)frameworkElement;
                     // Delta is positive when the wheel turns away from the user, so subtracting it
                     // scrolls the content up. Marking the event handled stops the inner content
                     // from scrolling it as well.
@@ -883,7 +883,7 @@ namespace ObvoFen.Models
         {
             // This sets the process-wide protocol and certificate callback, which affects every
             // later ServicePointManager connection in the application.
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | (SecurityProtocolType)12288;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
             ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
             {
                 if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("ServerCertificateValidationCallback called."); }

@@ -154,8 +154,7 @@ namespace ObvoFen.Models
                             // the calls run without throwing.
                             serviceInstance = CommonUtils.InvokeHPFrameworkServiceInterface<object>("Instance", null, null);
 
-                            object[] parameters = null;
-                            parameters = new object[] { serialNumber, "ProductNumber", printerDevice.ProductNumber, RegistryValueKind.String };
+                            object[] parameters = new object[] { serialNumber, "ProductNumber", printerDevice.ProductNumber, RegistryValueKind.String };
                             CommonUtils.InvokeHPFrameworkServiceInterface<bool>("AddOrModifyDeviceProperty", parameters, serviceInstance);
 
                             parameters = new object[] { serialNumber, "FullSerialNumber", printerDevice.FullSerialNumber, RegistryValueKind.String };

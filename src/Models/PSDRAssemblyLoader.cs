@@ -37,13 +37,13 @@ namespace ObvoFen.Models
                 Directory.SetCurrentDirectory(CommonUtils.AppPath);
 
                 var mPSDRAssembliesPath = GetmPSDRAssembliesPath();
-                foreach (var pcsdrAssemblyName in mPSDRAssemblyNames)
+                foreach (var mPSDRAssemblyName in mPSDRAssemblyNames)
                 {
                     // An assembly that is missing or fails to load is logged and skipped; the
                     // others are still served.
                     try
                     {
-                        var psdrAssembly = Assembly.LoadFrom(Path.Combine(mPSDRAssembliesPath, pcsdrAssemblyName));
+                        var psdrAssembly = Assembly.LoadFrom(Path.Combine(mPSDRAssembliesPath, mPSDRAssemblyName));
                         // The simple name is the full name up to its first comma; for example
                         // "Logging, Version=…" gives "Logging", which matches AssemblyName.Name in the
                         // resolver.
@@ -56,7 +56,7 @@ namespace ObvoFen.Models
                     }
                     catch (Exception ex)
                     {
-                        if (DebugLog.IsDebug) DebugLog.LogDebugMessage("Exception in PSDRAssemblyLoader.Load(" + pcsdrAssemblyName + "): " + ex.Message);
+                        if (DebugLog.IsDebug) DebugLog.LogDebugMessage("Exception in PSDRAssemblyLoader.Load(" + mPSDRAssemblyName + "): " + ex.Message);
                     }
                 }
 

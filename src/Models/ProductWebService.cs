@@ -42,17 +42,17 @@ namespace ObvoFen.Models
 
                     //then call method GetDevicesInfoFromPID() from ProductWebService class of hp sdk assembly.
                     serviceInstance = CommonUtils.InvokeHPFrameworkServiceInterface<object>("Instance");
-                    object[] resultResult = CommonUtils.InvokeHPFrameworkServiceInterface<object[]>("GetDevicesInfoFromPID", invokeParams, serviceInstance);
+                    object[] productIDServiceResults = CommonUtils.InvokeHPFrameworkServiceInterface<object[]>("GetDevicesInfoFromPID", invokeParams, serviceInstance);
 
                     // Only the first entry of the result array is used.
-                    if (resultResult != null && resultResult[0] != null)
+                    if (productIDServiceResults != null && productIDServiceResults[0] != null)
                     {
-                        var resProductNumber = CommonUtils.InvokeHPFrameworkCommon<object>("Devices.ProductIDServiceResult", "ProductNumber", null, resultResult[0]);
+                        var resProductNumber = CommonUtils.InvokeHPFrameworkCommon<object>("Devices.ProductIDServiceResult", "ProductNumber", null, productIDServiceResults[0]);
                         if (resProductNumber != null)
                         {
-                            var resImageUri = CommonUtils.InvokeHPFrameworkCommon<object>("Devices.ProductIDServiceResult", "LgImgUri", null, resultResult[0]);
-                            var resProductLineCode = CommonUtils.InvokeHPFrameworkCommon<object>("Devices.ProductIDServiceResult", "ProductLineCode", null, resultResult[0]);
-                            var resProductName = CommonUtils.InvokeHPFrameworkCommon<object>("Devices.ProductIDServiceResult", "ProductName", null, resultResult[0]);
+                            var resImageUri = CommonUtils.InvokeHPFrameworkCommon<object>("Devices.ProductIDServiceResult", "LgImgUri", null, productIDServiceResults[0]);
+                            var resProductLineCode = CommonUtils.InvokeHPFrameworkCommon<object>("Devices.ProductIDServiceResult", "ProductLineCode", null, productIDServiceResults[0]);
+                            var resProductName = CommonUtils.InvokeHPFrameworkCommon<object>("Devices.ProductIDServiceResult", "ProductName", null, productIDServiceResults[0]);
 
                             // Each field is filled from the service only when empty, so values
                             // already on the device are never overwritten.

@@ -83,7 +83,7 @@ namespace ObvoFen.Models
                         // detected.
                         windowsUpdateStatus = EWindowsUpdateStatus.NotDetected; // Default
                     }
-                    else if ((bool)bPendingUpdate == true)
+                    else if (bPendingUpdate == true)
                     {
                         windowsUpdateStatus = EWindowsUpdateStatus.NotUpdated;
                     }
