@@ -29,11 +29,11 @@ namespace ObvoFen.TestHelper
 			bool forcePrinterEnumeratorEmpty = false;
 			bool forcePrinterDiscoverToBeEmpty = false;
 			bool forceDiscPrinterFail = false;
-			bool forceForcePrinterInstallFail = false;
-			bool forceForcePrinterStatusOffline = false;
+			bool forcePrinterInstallFail = false;
+			bool forcePrinterStatusOffline = false;
 			EAutoFirmwareStatusChangedResult? forceFirmwareUpdateStatus = null; 
 			EPrinterDriverStatus? forcePrinterDriverStatus = null;
-			EWindowsUpdateStatus? forceWindowsDriverStatus = null;
+			EWindowsUpdateStatus? forceWindowsUpdateStatus = null;
 			
 			try
 			{
@@ -51,11 +51,11 @@ namespace ObvoFen.TestHelper
 						forcePrinterEnumeratorEmpty = key.GetValue("ForcePrinterEnumeratorToBeEmpty", false).ToString().ToLower() == "true";
 						forcePrinterDiscoverToBeEmpty = key.GetValue("ForcePrinterDiscoverToBeEmpty", false).ToString().ToLower() == "true";
 						forceDiscPrinterFail = key.GetValue("ForceDiscoveredPrinterMatchToFail", false).ToString().ToLower() == "true";
-						forceForcePrinterInstallFail = key.GetValue("ForcePrinterInstallationToFail", false).ToString().ToLower() == "true";
-						forceForcePrinterStatusOffline = key.GetValue("ForcePrinterStatusToBeOffline", false).ToString().ToLower() == "true";
+						forcePrinterInstallFail = key.GetValue("ForcePrinterInstallationToFail", false).ToString().ToLower() == "true";
+						forcePrinterStatusOffline = key.GetValue("ForcePrinterStatusToBeOffline", false).ToString().ToLower() == "true";
 						forceFirmwareUpdateStatus = GetFirmwareUpdateErrorKeyValue(key.GetValue("ForceAutoFirmwareUpdateError", "").ToString().ToLower());
 						forcePrinterDriverStatus = GetPrinterDriverUpdateKeyValue(key.GetValue("ForcePrinterDriverResult", "").ToString().ToLower());
-						forceWindowsDriverStatus = GetWindowsUpdateKeyValue(key.GetValue("ForceWindowsUpdateResult", "").ToString().ToLower());
+						forceWindowsUpdateStatus = GetWindowsUpdateKeyValue(key.GetValue("ForceWindowsUpdateResult", "").ToString().ToLower());
 
 						// The object is replaced only after every value has been read, so an
 						// exception part-way leaves the default instance rather than a half-filled
@@ -68,11 +68,11 @@ namespace ObvoFen.TestHelper
 							ForcePrinterEnumeratorToBeEmpty = forcePrinterEnumeratorEmpty,
 							ForcePrinterDiscoverToBeEmpty = forcePrinterDiscoverToBeEmpty,
 							ForceDiscoveredPrinterMatchToFail = forceDiscPrinterFail,
-							ForcePrinterInstallationToFail = forceForcePrinterInstallFail,
-							ForcePrinterStatusToBeOffline = forceForcePrinterStatusOffline,
+							ForcePrinterInstallationToFail = forcePrinterInstallFail,
+							ForcePrinterStatusToBeOffline = forcePrinterStatusOffline,
 							ForceAutoFirmwareUpdateError = forceFirmwareUpdateStatus,
 							ForcePrinterDriverResult = forcePrinterDriverStatus,
-							ForceWindowsUpdateResult = forceWindowsDriverStatus
+							ForceWindowsUpdateResult = forceWindowsUpdateStatus
 						};
 					}
 				}

@@ -72,7 +72,7 @@ namespace IXVEVO.FunctionDiscovery
                 {// Specify the device category property as printer
                     PROPVARIANT containsPropertyValuePrinter = new PROPVARIANT
                     {
-                        Vt = (VarEnum)(VarEnum.VT_VECTOR | VarEnum.VT_LPWSTR),
+                        Vt = VarEnum.VT_VECTOR | VarEnum.VT_LPWSTR,
                         Value = FunctionDiscoveryConfigData.PNPX_DEVICECATEGORY_PRINTER
                     };
                     PropertyKey deviceCategoryKey = FunctionDiscoveryConfigData.PKEY_PNPX_DeviceCategory;

@@ -27,9 +27,9 @@ namespace IXVEVO.FunctionDiscoveryCOMInterop.PropVariant
                 string[] getValues = new string[(int)pMemoryBlocks.numBlocks];
                 for (int i = 0; i < getValues.Length; i++)
                 {
-                    var MemoryStringArray = (MemoryStringArray)Marshal.PtrToStructure(IntPtr.Add(pMemoryBlocks.pBlocks, IntPtr.Size * i),
+                    var memoryStringArray = (MemoryStringArray)Marshal.PtrToStructure(IntPtr.Add(pMemoryBlocks.pBlocks, IntPtr.Size * i),
                                         typeof(MemoryStringArray));
-                    getValues[i] = MemoryStringArray.String;
+                    getValues[i] = memoryStringArray.String;
                 }
 
                 return getValues;

@@ -169,7 +169,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities {
             return File.Exists(Path.GetPathRoot(Environment.SystemDirectory) + @"windows\syswow64\notepad.exe");
         }
 
-        private static void ClearFirefox(string customerProtocol)
+        private static void ClearFirefox(string customProtocol)
         {
             try
             {
@@ -186,7 +186,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities {
                     return;
                 }
 
-                int handlerStartIndex = json.IndexOf(customerProtocol.ToLowerInvariant());
+                int handlerStartIndex = json.IndexOf(customProtocol.ToLowerInvariant());
 
                 if (handlerStartIndex > 0)
                 {
