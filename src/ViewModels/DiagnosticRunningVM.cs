@@ -153,7 +153,7 @@ namespace ObvoFen.ViewModels
                 
                 Dispatcher.CurrentDispatcher.Invoke(() =>
                 {
-                    Navigator.NavigateToUserControl((UserControl)CommonUtils.GetPrinterOfflineInfoPage());
+                    Navigator.NavigateToUserControl(CommonUtils.GetPrinterOfflineInfoPage());
                 });
             }
             catch (Exception ex)

@@ -170,11 +170,11 @@ namespace ObvoFen.ViewModels
                         // Check if any HP printer is available
                         if ((CommonUtils.PrinterDeviceHandler != null) && (CommonUtils.PrinterDeviceHandler.HPPrinterDetected))
                         {
-                            Navigator.NavigateToUserControl((UserControl)CommonUtils.GetSelectPrinterPage());    // Page 7 -- Select your printer
+                            Navigator.NavigateToUserControl(CommonUtils.GetSelectPrinterPage());    // Page 7 -- Select your printer
                         }
                         else
                         {
-                            Navigator.NavigateToUserControl((UserControl)CommonUtils.GetDiscoverPrinterErrorPage()); // Page 8 -- Discovery printer error
+                            Navigator.NavigateToUserControl(CommonUtils.GetDiscoverPrinterErrorPage()); // Page 8 -- Discovery printer error
                         }
                     }
                     else
@@ -182,13 +182,13 @@ namespace ObvoFen.ViewModels
                         // Already installed
                         if (CommonUtils.CurrentPrinterDevice.IsInstalled)
                         {
-                            Navigator.NavigateToUserControl((UserControl)CommonUtils.GetDiagnosticRunningPage());    // Page 10 -- Diagnostic step
+                            Navigator.NavigateToUserControl(CommonUtils.GetDiagnosticRunningPage());    // Page 10 -- Diagnostic step
                         }
                         else    // Need to be installed
                         {
                             // A matched but uninstalled printer is sent to selection rather than
                             // straight to installation.
-                            Navigator.NavigateToUserControl((UserControl)CommonUtils.GetSelectPrinterPage());    // Page 7 -- Select your printer
+                            Navigator.NavigateToUserControl(CommonUtils.GetSelectPrinterPage());    // Page 7 -- Select your printer
                         }
                     }
                 });

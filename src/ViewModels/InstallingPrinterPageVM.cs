@@ -158,11 +158,11 @@ namespace ObvoFen.ViewModels
                 {
                     if (CommonUtils.CurrentPrinterDevice?.IsInstalled == true)
                     {
-                        Navigator.NavigateToUserControl((UserControl)CommonUtils.GetDiagnosticRunningPage());    // Page 10 -- Diagnostic step
+                        Navigator.NavigateToUserControl(CommonUtils.GetDiagnosticRunningPage());    // Page 10 -- Diagnostic step
                     }
                     else
                     {
-                        Navigator.NavigateToUserControl((UserControl)CommonUtils.GetInstallPrinterFailed()); // Install printer failed
+                        Navigator.NavigateToUserControl(CommonUtils.GetInstallPrinterFailed()); // Install printer failed
                     }
                 });
             }

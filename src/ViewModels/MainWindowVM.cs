@@ -63,8 +63,8 @@ namespace ObvoFen.ViewModels
             {
                 // Reads the saved registry choice once at startup; when the welcome screen is
                 // hidden the overlay starts collapsed.
-                bool welcome = new WelcomeVM().IsHideWelcome;
-                _overlayvisible = welcome ? Visibility.Collapsed : Visibility.Visible;
+                bool isHideWelcome = new WelcomeVM().IsHideWelcome;
+                _overlayvisible = isHideWelcome ? Visibility.Collapsed : Visibility.Visible;
                 // Initialize Common Commands for App
                 CloseApp = new RelayCommand(HandleAppExit);
                 DispAboutCommand = new RelayCommand(HandleAboutCommand);
@@ -401,15 +401,15 @@ namespace ObvoFen.ViewModels
             try
             {
                 var messageOverlay = new MessageOverlay();
-                var messageOwlContentsOverlay = messageOverlay.Content as OverlayWindow;
+                var messageOverlayWindow = messageOverlay.Content as OverlayWindow;
                 // Any missing piece here raises an exception that the catch below logs, so no
                 // overlay is shown.
-                var dataContext = (messageOwlContentsOverlay?.DataContext as MessageOverlayVM);
+                var dataContext = (messageOverlayWindow?.DataContext as MessageOverlayVM);
                 dataContext.OverlayHeaderText = headerText;
                 dataContext.OverlayFirstErrorMessageText = errorMessage1;
                 dataContext.OverlaySecondErrorMessageText = errorMessage2;
 
-                messageOwlContentsOverlay.OverlayContent = innerContent;
+                messageOverlayWindow.OverlayContent = innerContent;
                 // Assigning through the property also makes the overlay visible.
                 OverlayContent = messageOverlay;
             }
@@ -585,9 +585,9 @@ namespace ObvoFen.ViewModels
         {
             string pFPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
             string pFPathX86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
-            string hpRootX86 = @"\" + CommonUtils.GetHPPath();
-            string relativeFeedback = hpRootX86 + @"\HP Customer Feedback\HPCF.exe";
-            string newRelativeFeedback = hpRootX86 + @"\HP Support Framework\Resources\HPCF.exe";
+            string hpRoot = @"\" + CommonUtils.GetHPPath();
+            string relativeFeedback = hpRoot + @"\HP Customer Feedback\HPCF.exe";
+            string newRelativeFeedback = hpRoot + @"\HP Support Framework\Resources\HPCF.exe";
             // Search order: new location before old, and Program Files (x86) before Program Files
             // within each. Empty string when none exist.
             if (File.Exists(pFPathX86 + newRelativeFeedback))
@@ -672,10 +672,10 @@ namespace ObvoFen.ViewModels
                 CustomerFeedback customerFeedback = new CustomerFeedback();
                 customerFeedback.LaunchCustomerFeedback(FeedbackContext);
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 if(DebugLog.IsDebug)
-                    DebugLog.LogDebugMessage("Exception in LaunchCustomerFeedback(): " + ex2.Message);
+                    DebugLog.LogDebugMessage("Exception in LaunchCustomerFeedback(): " + ex.Message);
             }
             Application.Current.Shutdown();
 

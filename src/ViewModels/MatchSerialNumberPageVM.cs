@@ -196,17 +196,17 @@ namespace ObvoFen.ViewModels
                         // Check if any HP printer is available
                         if ((CommonUtils.PrinterDeviceHandler != null) && (CommonUtils.PrinterDeviceHandler.HPPrinterDetected))
                         {                            
-                            Navigator.NavigateToUserControl((UserControl)CommonUtils.GetSelectPrinterPage());    // Page 7 -- Select your printer
+                            Navigator.NavigateToUserControl(CommonUtils.GetSelectPrinterPage());    // Page 7 -- Select your printer
                         }                        
                         else
                         {
-                            Navigator.NavigateToUserControl((UserControl)CommonUtils.GetDiscoveringPrintersPage());    // Page 3 -- Discovering printers
+                            Navigator.NavigateToUserControl(CommonUtils.GetDiscoveringPrintersPage());    // Page 3 -- Discovering printers
                         }
                     }                    
                     else
                     {
                         // A match here skips the install check that the discovery page does.
-                        Navigator.NavigateToUserControl((UserControl)CommonUtils.GetDiagnosticRunningPage());    // Page 10 -- Diagnostic step
+                        Navigator.NavigateToUserControl(CommonUtils.GetDiagnosticRunningPage());    // Page 10 -- Diagnostic step
                     }
                 });
             }

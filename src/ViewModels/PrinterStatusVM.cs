@@ -200,9 +200,9 @@ namespace ObvoFen.ViewModels
                 else
                 {
                     DORDALIO.AddDeviceToProfile(CommonUtils.CurrentPrinterDevice);
-                    // Bit 0 of the managed result decides whether a refresh with a value of 1500
-                    // runs before the analyze step.
-                    if ((managedDevice.ManagedResult & 1) != 0)
+                    // A device whose key already exists gets a refresh with a value of 1500
+                    // before the analyze step.
+                    if ((managedDevice.ManagedResult & (int)DORDALIO.ManagedResult.HasPrinterKey) != 0)
                     {
                         DORDALIO.Refresh(1500);
                     }

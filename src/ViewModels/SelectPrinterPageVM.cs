@@ -41,12 +41,12 @@ namespace ObvoFen.ViewModels
                         // incremented only after navigation.
                         if (CommonUtils.CurrentPrinterDevice.IsInstalled)
                         {
-                            Navigator.NavigateToUserControl((UserControl)CommonUtils.GetDiagnosticRunningPage());
+                            Navigator.NavigateToUserControl(CommonUtils.GetDiagnosticRunningPage());
                             CommonUtils.ReportingAgent.AddTrackingCount(DataReportPropertyTrackIndex.InstalledPrinterButtonSelectCount, true);
                         }
                         else
                         {
-                            Navigator.NavigateToUserControl((UserControl)CommonUtils.GetInstallingPrinterPage());
+                            Navigator.NavigateToUserControl(CommonUtils.GetInstallingPrinterPage());
                             CommonUtils.ReportingAgent.AddTrackingCount(DataReportPropertyTrackIndex.NotInstalledPrinterButtonSelectCount, true);
                         }
                     });

@@ -89,14 +89,14 @@ namespace ObvoFen.Views.Overlays
             // built and loaded.
             System.Threading.Tasks.Task.Run(() =>
             {
-                Dispatcher.Invoke((() =>
+                Dispatcher.Invoke(() =>
                 {
                     // check for internet access and if _adsUrl is valid and then shows the ads content in to web browser control
                     if (!_isInternetConnected || !_isUrlValid) return;
                     LoadAdsServiceHtml();
                     SetHandlers();
                     mainWindowVM.WebBrowserOverlayVisibility = Visibility.Visible;
-                }));
+                });
             });
         }
 
@@ -432,22 +432,22 @@ namespace ObvoFen.Views.Overlays
         private string GetAPIKey()
         {
             string apiKey = "";
-            object myAssemblyInstance = null;
+            object serviceInstance = null;
             try
             {
-                myAssemblyInstance = CommonUtils.InvokeHPFrameworkServiceInterface<object>("Instance", null, null);
-                var hostandKey = CommonUtils.InvokeHPFrameworkServiceInterface<Dictionary<string, string>>("GetHostAndKey", null, myAssemblyInstance);
+                serviceInstance = CommonUtils.InvokeHPFrameworkServiceInterface<object>("Instance", null, null);
+                var hostandKey = CommonUtils.InvokeHPFrameworkServiceInterface<Dictionary<string, string>>("GetHostAndKey", null, serviceInstance);
                 if (hostandKey.Count > 0)
                 {
-                    var en1 = hostandKey.Values.GetEnumerator();
-                    if (en1.MoveNext())
-                        apiKey = en1.Current.ToString();
+                    var keyEnumerator = hostandKey.Values.GetEnumerator();
+                    if (keyEnumerator.MoveNext())
+                        apiKey = keyEnumerator.Current.ToString();
                 }
             }
-            catch (Exception exc1)
+            catch (Exception ex)
             {
                 if (DebugLog.IsDebug)
-                    DebugLog.LogDebugMessage("Exception in GetApiKey(): " + exc1.Message);
+                    DebugLog.LogDebugMessage("Exception in GetApiKey(): " + ex.Message);
             }
             return apiKey;
         }

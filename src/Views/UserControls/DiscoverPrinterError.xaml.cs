@@ -58,7 +58,7 @@ namespace ObvoFen.Views.UserControls
                 // with length 30 - 29 = 1, giving "B".
                 Run endText = new Run() { Text = textBlock.Text.Substring(iRecheckPlacholder + recheckPlaceholder.Length, iContactHPPlacholder - (iRecheckPlacholder + recheckPlaceholder.Length)) };
                 Run contactHPText = new Run() { Text = CommonUtils.GetTranslationFor("POC_ContactHP"), FontWeight = System.Windows.FontWeights.Medium };
-                Run lastHalfMissingPagesText = new Run() { Text = textBlock.Text.Substring(iContactHPPlacholder+contactHPPlaceholder.Length) };
+                Run lastHalfText = new Run() { Text = textBlock.Text.Substring(iContactHPPlacholder+contactHPPlaceholder.Length) };
 
                 // The runs are built from Text before it is cleared. Clearing drops the single
                 // plain run, so only the five new runs remain.
@@ -67,7 +67,7 @@ namespace ObvoFen.Views.UserControls
                 textBlock.Inlines.Add(recheckText);
                 textBlock.Inlines.Add(endText);  
                 textBlock.Inlines.Add(contactHPText);
-                textBlock.Inlines.Add(lastHalfMissingPagesText);
+                textBlock.Inlines.Add(lastHalfText);
 
            
             }

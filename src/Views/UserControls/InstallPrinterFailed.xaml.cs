@@ -46,7 +46,7 @@ namespace ObvoFen.Views.UserControls
                 // characters after its index.
                 Run endText = new Run() { Text = textBlock.Text.Substring(iRecheckPlacholder + recheckPlaceholder.Length, iContactHPPlacholder - (iRecheckPlacholder + recheckPlaceholder.Length)) };
                 Run contactHPText = new Run() { Text = CommonUtils.GetTranslationFor("POC_ContactHP"), FontWeight = System.Windows.FontWeights.Medium };
-                Run lastHalfMissingPagesText = new Run() { Text = textBlock.Text.Substring(iContactHPPlacholder + contactHPPlaceholder.Length) };
+                Run lastHalfText = new Run() { Text = textBlock.Text.Substring(iContactHPPlacholder + contactHPPlaceholder.Length) };
 
                 // Text is read above before being cleared here. Clearing leaves only the seven
                 // runs added below, in their original order.
@@ -57,7 +57,7 @@ namespace ObvoFen.Views.UserControls
                 textBlock.Inlines.Add(recheckText);
                 textBlock.Inlines.Add(endText);
                 textBlock.Inlines.Add(contactHPText);
-                textBlock.Inlines.Add(lastHalfMissingPagesText);
+                textBlock.Inlines.Add(lastHalfText);
             }
             catch (Exception exception)
             {
